@@ -79,7 +79,7 @@ namespace Service_Status_Checker
             }
         }
 
-        protected override async void OnStop()
+        protected override void OnStop()
         {
             try
             {
@@ -88,7 +88,7 @@ namespace Service_Status_Checker
                 serviceStatus.dwWaitHint = 100000;
                 SetServiceStatus(this.ServiceHandle, ref serviceStatus);
 
-                await System.Threading.Tasks.Task.Run(() => { _httpServer.Stop(); }); //Wrapped in a task so that the program can exit once httpServer has stopped.
+                System.Threading.Tasks.Task.Run(() => { _httpServer.Stop(); }).Wait(); //Wrapped in a task so that the program can exit once httpServer has stopped.
                 _ssc_events.WriteEntry("Ralnetra.org - SSC stopped.");
                 serviceStatus.dwCurrentState = ServiceState.SERVICE_STOPPED;
                 SetServiceStatus(this.ServiceHandle, ref serviceStatus);

@@ -15,8 +15,6 @@ namespace Service_Status_Checker
         public SSC_HTTP(int port)
         {
             _listener = new HttpListener();
-            _listener.Prefixes.Add($"http://localhost:{port}/");
-            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             _listener.Prefixes.Add($"http://+:{port}/");
             _listener.Prefixes.Add($"http://*:{port}/");
         }
