@@ -55,7 +55,6 @@ namespace Service_Status_Checker
         {
             try
             {
-                var request = context.Request;
                 var response = context.Response;
                 var html = await GetSpoolerServiceStatusAsync();
                 response.ContentType = "text/html";
